@@ -26,10 +26,6 @@ namespace MinerSpeedFlips
         // d = (newMoney - oldMoney); the fraction is d / pow(difficultyCoefficient, 1.25) / 5.
         internal static ConfigEntry<float> RefreshThreshold; // fraction of a stack needed to refresh time, 0 = vanilla
 
-        public Plugin()
-        {
-        }
-
         private void Awake()
         {
             Log = Logger;
