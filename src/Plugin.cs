@@ -16,7 +16,7 @@ namespace MinerSpeedFlips
     {
         public const string Guid = "evrotor.minerspeedflips";
 
-        internal static ConfigEntry<float> Threshold;
+        internal static ConfigEntry<float> FlipSpeedThreshold;
         internal static ConfigEntry<int> GoldRushThreshold;
         internal static ManualLogSource Log;
 
@@ -29,7 +29,7 @@ namespace MinerSpeedFlips
         private void Awake()
         {
             Log = Logger;
-            Threshold = Config.Bind(
+            FlipSpeedThreshold = Config.Bind(
                 "General",
                 "Flip Speed Threshold v2",
                 20f,
@@ -91,7 +91,7 @@ namespace MinerSpeedFlips
 
                 // Returning here keeps the backflip the original jump started. Only slow jumps
                 // fall through to the plain jump animation below.
-                if (body.moveSpeed >= Plugin.Threshold.Value)
+                if (body.moveSpeed >= Plugin.FlipSpeedThreshold.Value)
                 {
                     return;
                 }
