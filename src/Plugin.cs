@@ -130,12 +130,12 @@ namespace MinerSpeedFlips
         private static FieldInfo tracker;
         private static bool skip;
 
-        internal static void Apply(Harmony h)
+        internal static void Apply(Harmony harmony)
         {
-            Type dm = AccessTools.TypeByName("EntityStates.Digger.DiggerMain");
-            tracker = dm == null ? null : AccessTools.Field(dm, "moneyTracker");
-            MethodInfo update = dm == null ? null : AccessTools.Method(dm, "UpdatePassiveBuff");
-            MethodInfo refresh = dm == null ? null : AccessTools.Method(dm, "RefreshExistingStacks");
+            Type diggerMain = AccessTools.TypeByName("EntityStates.Digger.DiggerMain");
+            tracker = diggerMain == null ? null : AccessTools.Field(diggerMain, "moneyTracker");
+            MethodInfo update = diggerMain == null ? null : AccessTools.Method(diggerMain, "UpdatePassiveBuff");
+            MethodInfo refresh = diggerMain == null ? null : AccessTools.Method(diggerMain, "RefreshExistingStacks");
             // If any member is missing, nothing is patched and Gold Rush behaves as vanilla. The
             // jump patch still applies.
             if (tracker == null || update == null || refresh == null)
@@ -144,8 +144,8 @@ namespace MinerSpeedFlips
                 return;
             }
 
-            h.Patch(update, prefix: new HarmonyMethod(typeof(GoldRushFix), nameof(UpdatePrefix)), postfix: new HarmonyMethod(typeof(GoldRushFix), nameof(UpdatePostfix)));
-            h.Patch(refresh, prefix: new HarmonyMethod(typeof(GoldRushFix), nameof(RefreshPrefix)));
+            harmony.Patch(update, prefix: new HarmonyMethod(typeof(GoldRushFix), nameof(UpdatePrefix)), postfix: new HarmonyMethod(typeof(GoldRushFix), nameof(UpdatePostfix)));
+            harmony.Patch(refresh, prefix: new HarmonyMethod(typeof(GoldRushFix), nameof(RefreshPrefix)));
         }
 
         private static void UpdatePrefix(EntityStates.EntityState __instance)
@@ -180,8 +180,8 @@ namespace MinerSpeedFlips
                 // Example: a gain of 10 gold at difficulty coefficient 1 gives 10 / 1 / 5 = 2
                 // stacks, which refreshes. A gain of 1 gold at coefficient 2 gives 1 / 2.378 / 5 ≈
                 // 0.084, which is below the 0.25 default, so the refresh is skipped.
-                double needed = gained / Math.Pow(Run.instance.difficultyCoefficient, 1.25) / 5.0;
-                skip = needed < Plugin.RefreshThreshold.Value;
+                double stacksGained = gained / Math.Pow(Run.instance.difficultyCoefficient, 1.25) / 5.0;
+                skip = stacksGained < Plugin.RefreshThreshold.Value;
             }
             catch (Exception e)
             {
